@@ -16,6 +16,7 @@ namespace KNmRcnmcBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRcnmcWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRcnmcWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRcnmcWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRcnmcWCF/AS_GetParamsResponse")]
