@@ -179,9 +179,9 @@ namespace AppServer
                     escritor.WriteEndElement();
                 }));
             }
-            catch (TargetInvocationException e) when (e.InnerException is FaultException fault)
+            catch (TargetInvocationException e)
             {
-                respuesta = Message.CreateMessage(pedido.Version, new FaultCode("Sender"), fault.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
+                respuesta = Message.CreateMessage(pedido.Version, new FaultCode("Sender"), e.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
             respuesta.Headers.RelatesTo = pedido.Headers.MessageId;
             return respuesta;
