@@ -52,9 +52,9 @@ namespace KNmRcnmcBD
             object val;
             try
             {
-                // A CommunicationException or TimeoutException gets one reconnect and one retry.
-                // If the retry fails as well, its exception goes to the caller raw and is not
-                // wrapped in a COMException.
+                // A CommunicationException gets one reconnect and one retry. If the retry fails as
+                // well, its exception goes to the caller raw and is not wrapped in a COMException.
+                // A timeout is not retried, as the delta may already have been applied.
                 val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so that the COM client receives an empty
                 // variant rather than a null reference.
@@ -80,14 +80,9 @@ namespace KNmRcnmcBD
                 else
                     return val;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (val == null)
-                    return System.DBNull.Value;
-                else
-                    return val;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -526,8 +521,8 @@ namespace KNmRcnmcBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // Reconnects and runs the SQL again exactly once. If the first attempt reached the
-                // server before the timeout, the statement may run twice.
+                // Reconnects and runs the SQL again exactly once. A timeout is not retried, as the
+                // statement may already have run on the server.
                 InicializaServer();
                 var val = (object[])pDataIN;
 
@@ -539,18 +534,9 @@ namespace KNmRcnmcBD
 
                 return val1;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                var val = (object[])pDataIN;
-
-                object[] dataOUT;
-
-                var val1 = com.EjecutarSQL(val, out dataOUT, out pStError);
-
-                pDataOUT = dataOUT;
-
-                return val1;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

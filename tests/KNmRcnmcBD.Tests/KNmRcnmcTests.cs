@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using Xunit;
 
@@ -44,6 +46,12 @@ namespace KNmRcnmcBD.Tests
             servidor.Stop();
             servidor = new Servidor(puerto);
             servidor.Start();
+        }
+
+        void AgotarTiempo()
+        {
+            var canal = (IContextChannel)typeof(KNmRcnmc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
+            canal.OperationTimeout = TimeSpan.FromTicks(1);
         }
 
         [Fact]
@@ -105,6 +113,10 @@ namespace KNmRcnmcBD.Tests
             bridge.AS_Execute("Clientes", "borrar", ref paramsIn, ref owner);
             Assert.Equal(new object[] { 1 }, paramsIn);
             Assert.Equal("dueño", owner);
+
+            AgotarTiempo();
+            var e = Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("Clientes", new object[] { "delta" }, 0, out _, ref owner));
+            Assert.StartsWith("System.TimeoutException", e.Message);
         }
 
         [Fact]
@@ -115,6 +127,10 @@ namespace KNmRcnmcBD.Tests
             Assert.Equal(2, bridge.EjecutarSQL(new object[] { "select 1", 7 }, out var data, out var error));
             Assert.Equal(new object[] { "select 1", 7 }, data);
             Assert.Equal("", error);
+
+            AgotarTiempo();
+            var e = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "select 1" }, out _, out _));
+            Assert.StartsWith("System.TimeoutException", e.Message);
         }
 
         [Fact]
