@@ -553,9 +553,10 @@ namespace KNmRcnmcBD
             // go over the broken one. If no login has taken place yet, g_data_in is null and the
             // replayed login throws.
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 counts as failure here. g_Txterror holds the server's error text
-            // for the exception.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A login result of 1, or a new channel that faulted during the login, counts as
+            // failure here. g_Txterror holds the server's or the connection's error text for the
+            // exception.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || ((IClientChannel)com).State == CommunicationState.Faulted)
                 throw new COMException(g_Txterror);
         }
 
@@ -564,7 +565,9 @@ namespace KNmRcnmcBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Builds a new channel each time and leaves any previous one open, without closing it.
+            // Builds a new channel each time and aborts any previous one first.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmRcnmcWCF>(valueA, valueB).Channel;
         }
 
