@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Timers;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using KactusDiscovery;
 
 using KNmRcnmcBD.ServiceReference;
