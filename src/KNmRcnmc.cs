@@ -101,7 +101,7 @@ namespace KNmRcnmcBD
             object[] Paramres;
             // A non-array Params, such as a single scalar, is wrapped in a one-element array,
             // because the service contract only takes object[].
-            if (!(Params is System.DBNull) && Params is object[])
+            if (Params is object[])
             {
                 Paramres = (object[])Params;
             }
@@ -423,9 +423,8 @@ namespace KNmRcnmcBD
         {
             try
             {
-                var val = (object[])pArrPrograma;
                 object[] dataOUT;
-                com.BuscarPathProgramaArreglo(val, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
                 pDataOUT = dataOUT;
             }
             catch (FaultException e)
@@ -451,9 +450,7 @@ namespace KNmRcnmcBD
         {
             try
             {
-                var val = (object[])pDataIN;
-                var val1 = com.GenerarRMT(val);
-                return val1;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -478,8 +475,7 @@ namespace KNmRcnmcBD
         {
             try
             {
-                var val = (object[])pDataIN;
-                com.AsignaEmpresa(val);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -504,14 +500,13 @@ namespace KNmRcnmcBD
         {
             try
             {
-                var val = (object[])pDataIN;
                 object[] dataOUT;
 
-                var val1 = com.EjecutarSQL(val, out dataOUT, out pStError);
+                var val = com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
 
                 pDataOUT = dataOUT;
 
-                return val1;
+                return val;
             }
             catch (FaultException e)
             {
@@ -522,15 +517,13 @@ namespace KNmRcnmcBD
                 // Reconnects and runs the SQL again exactly once. A timeout is not retried, as the
                 // statement may already have run on the server.
                 InicializaServer();
-                var val = (object[])pDataIN;
-
                 object[] dataOUT;
 
-                var val1 = com.EjecutarSQL(val, out dataOUT, out pStError);
+                var val = com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
 
                 pDataOUT = dataOUT;
 
-                return val1;
+                return val;
             }
             catch (System.TimeoutException e)
             {
